@@ -17,10 +17,11 @@ namespace HouseClient.WebInfoImport
         {
             try
             {
-                var import = ImportCreateManager.Create(args.Length > 0 ? args[0] : null);
+                var key = args.Length > 0 ? args[0] : null;
+                var import = ImportCreateManager.Create(key);
                 if (import == null)
                 {
-                    Console.WriteLine("Unknown site key '{0}'. Valid keys: soufun, anjuke, sinaleju, 58vip, ganjivip.", args.Length > 0 ? args[0] : string.Empty);
+                    Console.WriteLine("Unknown site key '{0}'. Valid keys: soufun, anjuke, sinaleju, 58vip, ganjivip.", key);
                     return;
                 }
                 if (args.Length > 1 && !string.IsNullOrEmpty(args[1]))

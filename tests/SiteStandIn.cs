@@ -31,6 +31,7 @@ namespace HouseClient.Tests
                 WorkingDirectory = Path.Combine(dir.FullName, "stubs", "site"),
                 RedirectStandardError = true,
             });
+            // The server logs each request to stderr; read and drop it so the pipe never fills.
             server.ErrorDataReceived += (sender, e) => { };
             server.BeginErrorReadLine();
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => server.Kill();
