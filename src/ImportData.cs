@@ -33,7 +33,7 @@ namespace HouseClient.WebInfoImport
                 // on other threads cannot interleave with them.
                 lock (_Lock)
                 {
-                    if (SelectList.Count > currImportIndex)
+                    if (currImportIndex >= 0 && SelectList.Count > currImportIndex)
                     {
                         return SelectList[currImportIndex];
                     }

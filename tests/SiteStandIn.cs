@@ -13,7 +13,7 @@ namespace HouseClient.Tests
 {
     public static class SiteStandIn
     {
-        private static readonly Lazy<int> Port = new Lazy<int>(Start);
+        public static readonly Lazy<int> Port = new Lazy<int>(Start);
 
         private static int Start()
         {

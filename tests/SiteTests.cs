@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using HouseClient.WebInfoImport;
 using Xunit;
 
@@ -93,6 +96,41 @@ namespace HouseClient.Tests
         {
             Assert.Equal("login1", _import.PostHelper.FindCookie("http://shanghai.zu.anjuke.com/", "ajk_broker").Value);
             Assert.Equal("login1", _import.PostHelper.FindCookie("http://shanghai.anjuke.com/", "ajk_broker").Value);
+        }
+    }
+
+    [CollectionDefinition("Unreachable", DisableParallelization = true)]
+    public class UnreachableCollection
+    {
+    }
+
+    // Points the shared proxy at a closed port, so it runs apart from the other site tests.
+    [Collection("Unreachable")]
+    public class UnreachableSiteTests
+    {
+        [Theory]
+        [InlineData("soufun")]
+        [InlineData("58vip")]
+        [InlineData("ganjivip")]
+        [InlineData("sinaleju")]
+        public void ListingEndsWhenThePagesCannotBeLoaded(string key)
+        {
+            _ = SiteStandIn.Port.Value;
+            var proxy = WebRequest.DefaultWebProxy;
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            listener.Stop();
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            try
+            {
+                var import = ImportCreateManager.Create(key);
+                Assert.True(Task.Run(import.LoadViewList).Wait(TimeSpan.FromSeconds(20)));
+                Assert.Empty(import.ImportData.RentList);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+            }
         }
     }
 

@@ -123,6 +123,7 @@ namespace HouseClient.WebInfoImport.Website
                     {
                         // A listing that fails is logged and the scan moves on to the next block.
                         RemindLogManager.Error(string.Format("AnjukeImport2 NextPageOfRent error"), ex);
+                        PostHelper.BrowseModel.Redirect = true;
                     }
                 }
             }
@@ -203,6 +204,7 @@ namespace HouseClient.WebInfoImport.Website
                     catch (Exception ex)
                     {
                         RemindLogManager.Error(string.Format("AnjukeImport2 NextPageOfSell error"), ex);
+                        PostHelper.BrowseModel.Redirect = true;
                     }
                 }
             }

@@ -123,10 +123,11 @@ namespace HouseClient.WebInfoImport.Website
                 }
                 catch (Exception ex)
                 {
-                    // A page that fails is logged and the loop goes on.
+                    // A page that fails is logged and ends this list, as its next link is unknown.
                     RemindLogManager.Error(string.Format("SoufunImport NextPage error"), ex);
+                    break;
                 }
-                // Waits three seconds between page requests, including after a failure.
+                // Waits three seconds between page requests.
                 SimpleThread.SleepBySeconds(3);
             }
         }

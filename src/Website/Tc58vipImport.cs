@@ -85,8 +85,9 @@ namespace HouseClient.WebInfoImport.Website
                 catch (Exception ex)
                 {
                     RemindLogManager.Error(string.Format("Tc58vipImport NextPage error"), ex);
+                    break;
                 }
-                // Three-second pause between pages, also after a failure.
+                // Three-second pause between pages.
                 SimpleThread.SleepBySeconds(3);
             }
         }
