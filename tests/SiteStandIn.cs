@@ -22,10 +22,7 @@ namespace HouseClient.Tests
             {
                 dir = dir.Parent;
             }
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort();
             var server = Process.Start(new ProcessStartInfo("python3", "server.py " + port)
             {
                 WorkingDirectory = Path.Combine(dir.FullName, "stubs", "site"),
@@ -47,6 +44,18 @@ namespace HouseClient.Tests
                 }
             }
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+            return port;
+        }
+
+        /// <summary>
+        /// A loopback port that nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
             return port;
         }
 

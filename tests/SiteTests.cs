@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using HouseClient.WebInfoImport;
 using Xunit;
@@ -117,10 +116,7 @@ namespace HouseClient.Tests
         {
             _ = SiteStandIn.Port.Value;
             var proxy = WebRequest.DefaultWebProxy;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            listener.Stop();
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + SiteStandIn.FreePort());
             try
             {
                 var import = ImportCreateManager.Create(key);
