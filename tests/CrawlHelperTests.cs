@@ -7,16 +7,16 @@ namespace HouseClient.Tests
     public class CrawlHelperTests
     {
         [Fact]
-        public void TrySubString1CutsBetweenMarksAndLeavesResultWhenAMarkIsMissing()
+        public void TrySubStringCutsBetweenMarksAndLeavesResultWhenAMarkIsMissing()
         {
             var result = "old";
-            Assert.True(CrawlHelper.TrySubString1("openUrl('/p/1')", "openUrl('", "'", ref result));
+            Assert.True(CrawlHelper.TrySubString("openUrl('/p/1')", "openUrl('", "'", ref result));
             Assert.Equal("/p/1", result);
-            Assert.True(CrawlHelper.TrySubString1("12);", "", ")", ref result));
+            Assert.True(CrawlHelper.TrySubString("12);", "", ")", ref result));
             Assert.Equal("12", result);
             result = "old";
-            Assert.False(CrawlHelper.TrySubString1("openUrl('/p/1", "openUrl('", "'", ref result));
-            Assert.False(CrawlHelper.TrySubString1("turnprop(1)", "openUrl('", "'", ref result));
+            Assert.False(CrawlHelper.TrySubString("openUrl('/p/1", "openUrl('", "'", ref result));
+            Assert.False(CrawlHelper.TrySubString("turnprop(1)", "openUrl('", "'", ref result));
             Assert.Equal("old", result);
         }
 
@@ -27,11 +27,11 @@ namespace HouseClient.Tests
         }
 
         [Fact]
-        public void CombineUrl1ResolvesAgainstThePageAndGivesEmptyForNoLink()
+        public void CombineUrlResolvesAgainstThePageAndGivesEmptyForNoLink()
         {
-            Assert.Equal("http://a.com/list/p2/", CrawlHelper.CombineUrl1("http://a.com/list/", "p2/"));
-            Assert.Equal("http://a.com/x", CrawlHelper.CombineUrl1("http://a.com/list/", "/x"));
-            Assert.Equal("", CrawlHelper.CombineUrl1("http://a.com/list/", ""));
+            Assert.Equal("http://a.com/list/p2/", CrawlHelper.CombineUrl("http://a.com/list/", "p2/"));
+            Assert.Equal("http://a.com/x", CrawlHelper.CombineUrl("http://a.com/list/", "/x"));
+            Assert.Equal("", CrawlHelper.CombineUrl("http://a.com/list/", ""));
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace HouseClient.WebInfoExtracter
         /// Puts the text between start (an empty start means the beginning) and the first end after
         /// it into result. When either is not found, result is left as it was and false returned.
         /// </summary>
-        public static bool TrySubString1(string source, string start, string end, ref string result)
+        public static bool TrySubString(string source, string start, string end, ref string result)
         {
             if (string.IsNullOrEmpty(source))
             {
@@ -58,7 +58,7 @@ namespace HouseClient.WebInfoExtracter
         /// Resolves a link against the page address it was found on; an empty link gives an empty
         /// address.
         /// </summary>
-        public static string CombineUrl1(string baseUrl, string relativeUrl)
+        public static string CombineUrl(string baseUrl, string relativeUrl)
         {
             if (string.IsNullOrEmpty(relativeUrl))
             {

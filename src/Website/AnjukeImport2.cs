@@ -59,7 +59,7 @@ namespace HouseClient.WebInfoImport.Website
 
                         // The preview address sits in an inline open('...') call; a block without
                         // one leaves url empty and is skipped.
-                        if (!CrawlHelper.TrySubString1(div.HTML, "open('", "'", ref url))
+                        if (!CrawlHelper.TrySubString(div.HTML, "open('", "'", ref url))
                         {
                         }
                         if(!string.IsNullOrEmpty(url))
@@ -99,7 +99,7 @@ namespace HouseClient.WebInfoImport.Website
                                     // The summary is the anchor HTML from the first '>' up to the
                                     // 剩余时间 label. Paragraph ends become commas before tags are
                                     // stripped, so separate lines stay apart.
-                                    if (CrawlHelper.TrySubString1(house.HTML, ">", "剩余时间", ref simpleInfo))
+                                    if (CrawlHelper.TrySubString(house.HTML, ">", "剩余时间", ref simpleInfo))
                                     {
                                         simpleInfo = simpleInfo.Replace("</p>", ",");
                                         simpleInfo = CrawlHelper.ClearHTML(simpleInfo);
@@ -148,10 +148,10 @@ namespace HouseClient.WebInfoImport.Website
                         // Tries an openUrl('...') call first; otherwise the id from a turnprop(id)
                         // call builds the preview address. For example, turnprop(12345) gives
                         // ...newproview?proid=12345&status=1.
-                        if (!CrawlHelper.TrySubString1(div.HTML, "openUrl('", "'", ref url))
+                        if (!CrawlHelper.TrySubString(div.HTML, "openUrl('", "'", ref url))
                         {
                             var id = string.Empty;
-                            if (CrawlHelper.TrySubString1(div.HTML, "turnprop(", ")", ref id))
+                            if (CrawlHelper.TrySubString(div.HTML, "turnprop(", ")", ref id))
                             {
                                 url = string.Format("http://my.anjuke.com/user/broker/sale/newproview?proid={0}&status=1", id);
                             }
@@ -182,7 +182,7 @@ namespace HouseClient.WebInfoImport.Website
                                 HtmlElement info = null;
                                 if (OpenlabHtmlHelper.TryGetHtmlElement(detHtmlDoc, TryGetHEByTagEnum.id, "div", "info", ref info))
                                 {
-                                    if (CrawlHelper.TrySubString1(info.HTML, ">", "剩余时间", ref simpleInfo))
+                                    if (CrawlHelper.TrySubString(info.HTML, ">", "剩余时间", ref simpleInfo))
                                     {
                                         simpleInfo = simpleInfo.Replace("<br/>", ",");
                                         simpleInfo = CrawlHelper.ClearHTML(simpleInfo);

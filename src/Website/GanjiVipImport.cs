@@ -1,7 +1,7 @@
 /*
  * Gathers a Ganji VIP agent's listings by paging through three post lists, two of which are
  * recorded as rentals and one as sales. NextPage reads the item rows of each list table and builds
- * a summary from the title and two gray detail spans. It asks TryGegNextPageUrl for the next link,
+ * a summary from the title and two gray detail spans. It asks TryGetNextPageUrl for the next link,
  * pausing three seconds between pages. Pages are decoded as UTF-8. GetCurrentHouseData turns a
  * chosen listing's detail HTML into a house record.
  */
@@ -44,7 +44,7 @@ namespace HouseClient.WebInfoImport.Website
 
             // The first pass uses startPage; after that, each pass follows the 'next' link of the
             // page just read until none remains.
-            while (htmlDoc == null || TryGegNextPageUrl(htmlDoc, out url))
+            while (htmlDoc == null || TryGetNextPageUrl(htmlDoc, out url))
             {
                 try
                 {
@@ -117,7 +117,7 @@ namespace HouseClient.WebInfoImport.Website
             }
         }
 
-        private bool TryGegNextPageUrl(HtmlDocument htmlDoc, out string url)
+        private bool TryGetNextPageUrl(HtmlDocument htmlDoc, out string url)
         {
             url = string.Empty;
             HtmlElement next = null;
@@ -125,7 +125,7 @@ namespace HouseClient.WebInfoImport.Website
             {
                 // The href of the anchor with id next is combined with the fangvip.ganji.com host
                 // to form the next page address.
-                url = CrawlHelper.CombineUrl1("http://fangvip.ganji.com", next.GetAttributeString("href", string.Empty));
+                url = CrawlHelper.CombineUrl("http://fangvip.ganji.com", next.GetAttributeString("href", string.Empty));
             }
             return !string.IsNullOrEmpty(url);
         }

@@ -1,7 +1,7 @@
 /*
  * Collects a Sina Leju agent's rent and sale listings by paging through two listing roots, rent
  * first. NextPage reads every div with class house-item and takes its top link and text. It asks
- * TryGegNextPageUrl for the anchor with id next, resolved against the root of the list being read.
+ * TryGetNextPageUrl for the anchor with id next, resolved against the root of the list being read.
  * Pages are decoded as UTF-8, and GetCurrentHouseData parses a chosen detail page into a house
  * record of the current item's type.
  */
@@ -36,7 +36,7 @@ namespace HouseClient.WebInfoImport.Website
             HtmlDocument htmlDoc = null;
             string url = startPage;
 
-            while (htmlDoc == null || TryGegNextPageUrl(htmlDoc, dataType, out url))
+            while (htmlDoc == null || TryGetNextPageUrl(htmlDoc, dataType, out url))
             {
                 try
                 {
@@ -78,13 +78,13 @@ namespace HouseClient.WebInfoImport.Website
             }
         }
 
-        private bool TryGegNextPageUrl(HtmlDocument htmlDoc, HouseDataType dataType, out string url)
+        private bool TryGetNextPageUrl(HtmlDocument htmlDoc, HouseDataType dataType, out string url)
         {
             url = string.Empty;
             HtmlElement next = null;
             if (OpenlabHtmlHelper.TryGetHtmlElement(htmlDoc, TryGetHEByTagEnum.id, "a", "next", ref next))
             {
-                url = CrawlHelper.CombineUrl1(dataType == HouseDataType.Rent ? _rentRootUrl : _sellRootUrl, next.GetAttributeString("href", string.Empty));
+                url = CrawlHelper.CombineUrl(dataType == HouseDataType.Rent ? _rentRootUrl : _sellRootUrl, next.GetAttributeString("href", string.Empty));
             }
             return !string.IsNullOrEmpty(url);
         }

@@ -2,7 +2,7 @@
  * Gathers a Soufun agent's rent and sale listings by paging through the account's house-list
  * tables and adding one import item per listing row. LoadViewList derives the site root from
  * PostHelper's current address and builds the list URLs. NextPage then walks each list, calling
- * TryGegNextPageUrl after every page to find the next one. Pages are read as GB2312 text.
+ * TryGetNextPageUrl after every page to find the next one. Pages are read as GB2312 text.
  * GetCurrentHouseData later turns a chosen listing's detail HTML into a house record for the item
  * ImportData currently points at.
  */
@@ -40,7 +40,7 @@ namespace HouseClient.WebInfoImport.Website
         {
             // Cuts PostHelper.Url at '.com' and appends '.com' again, so the root ends with it;
             // when the cut fails, the list URLs stay empty.
-            if (CrawlHelper.TrySubString1(PostHelper.Url, string.Empty, ".com", ref _rootUrl))
+            if (CrawlHelper.TrySubString(PostHelper.Url, string.Empty, ".com", ref _rootUrl))
             {
                 _rootUrl += ".com";
                 // businesstype cz marks the rent list and cs the sale list, matching the types
@@ -67,7 +67,7 @@ namespace HouseClient.WebInfoImport.Website
             // The null check lets the first pass load startPage as it is; each later pass replaces
             // url with the next-page link of the page just read, and the loop ends when none is
             // found.
-            while (htmlDoc == null || TryGegNextPageUrl(htmlDoc, out url))
+            while (htmlDoc == null || TryGetNextPageUrl(htmlDoc, out url))
             {
                 try
                 {
@@ -100,7 +100,7 @@ namespace HouseClient.WebInfoImport.Website
                                             simpleInfo += item.Trim() + " ";
                                         }
                                     }
-                                    CrawlHelper.TrySubString1(simpleInfo,string.Empty, "(", ref simpleInfo);
+                                    CrawlHelper.TrySubString(simpleInfo,string.Empty, "(", ref simpleInfo);
                                     // Rows that lack a link or a summary are skipped.
                                     if (!string.IsNullOrEmpty(simpleInfo) && !string.IsNullOrEmpty(href))
                                     {
@@ -132,7 +132,7 @@ namespace HouseClient.WebInfoImport.Website
             }
         }
 
-        private bool TryGegNextPageUrl(HtmlDocument htmlDoc, out string url)
+        private bool TryGetNextPageUrl(HtmlDocument htmlDoc, out string url)
         {
             url = string.Empty;
             // A quick text check avoids scanning every anchor on pages that have no next-page

@@ -1,7 +1,7 @@
 /*
  * Collects a 58 VIP agent's rent and sale listings by paging through two listing roots, rent
  * first. NextPage reads every ul with class infor_tab and takes the link and text of its second
- * item. It asks TryGegNextPageUrl for the next page link, resolved against the root of the list
+ * item. It asks TryGetNextPageUrl for the next page link, resolved against the root of the list
  * being read. Pages are decoded as UTF-8, and GetCurrentHouseData parses a chosen detail page into
  * a house record.
  */
@@ -38,7 +38,7 @@ namespace HouseClient.WebInfoImport.Website
 
             // The first pass loads startPage; later passes follow the next-page link found in the
             // page just read.
-            while (htmlDoc == null || TryGegNextPageUrl(htmlDoc, dataType, out url))
+            while (htmlDoc == null || TryGetNextPageUrl(htmlDoc, dataType, out url))
             {
                 try
                 {
@@ -92,7 +92,7 @@ namespace HouseClient.WebInfoImport.Website
             }
         }
 
-        private bool TryGegNextPageUrl(HtmlDocument htmlDoc, HouseDataType dataType, out string url)
+        private bool TryGetNextPageUrl(HtmlDocument htmlDoc, HouseDataType dataType, out string url)
         {
             url = string.Empty;
             HtmlElement next = null;
@@ -104,7 +104,7 @@ namespace HouseClient.WebInfoImport.Website
                 {
                     // The href is resolved against the rent or sale root, whichever list is being
                     // paged.
-                    url = dataType == HouseDataType.Rent ? CrawlHelper.CombineUrl1(_rentRootUrl, next.GetAttributeString("href", string.Empty)) : CrawlHelper.CombineUrl1(_sellRootUrl, next.GetAttributeString("href", string.Empty));
+                    url = dataType == HouseDataType.Rent ? CrawlHelper.CombineUrl(_rentRootUrl, next.GetAttributeString("href", string.Empty)) : CrawlHelper.CombineUrl(_sellRootUrl, next.GetAttributeString("href", string.Empty));
                 }
             }
             return !string.IsNullOrEmpty(url);
