@@ -28,7 +28,7 @@ namespace HouseClient.WebInfoImport
                     tableInfo = new SoufunImport(key);
                     break;
                 case "anjuke":
-                    tableInfo = new AnjukeImport2(key);
+                    tableInfo = new AnjukeImport(key);
                     break;
                 case "sinaleju":
                     tableInfo = new LejuImport(key);

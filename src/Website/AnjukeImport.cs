@@ -16,13 +16,13 @@ using System.Net;
 
 namespace HouseClient.WebInfoImport.Website
 {
-    public class AnjukeImport2 : WebInfoImportBase
+    public class AnjukeImport : WebInfoImportBase
     {
         private string _rootUrl = string.Empty;
         private string _rentUrl = string.Empty;
         private string _sellUrl = string.Empty;      
 
-        public AnjukeImport2(string key)
+        public AnjukeImport(string key)
             : base(key)
         {
         }
@@ -122,7 +122,7 @@ namespace HouseClient.WebInfoImport.Website
                     catch (Exception ex)
                     {
                         // A listing that fails is logged and the scan moves on to the next block.
-                        RemindLogManager.Error(string.Format("AnjukeImport2 NextPageOfRent error"), ex);
+                        RemindLogManager.Error(string.Format("AnjukeImport NextPageOfRent error"), ex);
                         PostHelper.BrowseModel.Redirect = true;
                     }
                 }
@@ -203,7 +203,7 @@ namespace HouseClient.WebInfoImport.Website
                     }
                     catch (Exception ex)
                     {
-                        RemindLogManager.Error(string.Format("AnjukeImport2 NextPageOfSell error"), ex);
+                        RemindLogManager.Error(string.Format("AnjukeImport NextPageOfSell error"), ex);
                         PostHelper.BrowseModel.Redirect = true;
                     }
                 }
