@@ -21,7 +21,7 @@ namespace HouseClient.WebInfoImport.Website
         /// </summary>
         private string _rentAllUrl = "http://fangvip.ganji.com/post_list.php?houseType=1&";
         private string _rentSeparateUrl = "http://fangvip.ganji.com/post_list.php?houseType=3&";
-        private string _rentSellUrl = "http://fangvip.ganji.com/post_list.php?houseType=5&";
+        private string _sellUrl = "http://fangvip.ganji.com/post_list.php?houseType=5&";
 
         public GanjiVipImport(string key)
             : base(key)
@@ -33,7 +33,7 @@ namespace HouseClient.WebInfoImport.Website
         {
             NextPage(_rentAllUrl, HouseDataType.Rent);
             NextPage(_rentSeparateUrl, HouseDataType.Rent);
-            NextPage(_rentSellUrl, HouseDataType.Sell);
+            NextPage(_sellUrl, HouseDataType.Sell);
             LoadViewDataOverHandler();
         }
 
@@ -54,27 +54,27 @@ namespace HouseClient.WebInfoImport.Website
                     if (OpenlabHtmlHelper.TryGetHtmlElement(htmlDoc, TryGetHEByTagEnum.id, "table", "stbl-infolist", ref stbl_infolist))
                     {
                         var trList = stbl_infolist.GetElementsByTagName("tr");
-                        foreach (var index in trList)
+                        foreach (var tr in trList)
                         {
                             // Only rows marked data-role='item' are listings; header rows and
                             // other rows are passed over.
-                            if (!CrawlHelper.EqualsString(index.GetAttributeString("data-role", ""), "item"))
+                            if (!CrawlHelper.EqualsString(tr.GetAttributeString("data-role", ""), "item"))
                             {
                                 continue;
                             }
-                            var tdList = index.GetElementsByTagName("td");
+                            var tdList = tr.GetElementsByTagName("td");
                             // The title link is the top anchor of the third cell, so rows with
                             // fewer than three cells are skipped.
                             if (tdList.Count > 2)
                             {
                                 var td_txt = tdList[2];
-                                HtmlElement temp = null;
-                                if (OpenlabHtmlHelper.TryGetTopHtmlElement(td_txt, "a", ref temp))
+                                HtmlElement link = null;
+                                if (OpenlabHtmlHelper.TryGetTopHtmlElement(td_txt, "a", ref link))
                                 {
-                                    var href = temp.GetAttributeString("href", string.Empty);
-                                    var name = temp.Text;
+                                    var href = link.GetAttributeString("href", string.Empty);
+                                    var name = link.Text;
                                     HtmlElement detail = null;
-                                    if (OpenlabHtmlHelper.TryGetHtmlElement(index, TryGetHEByTagEnum.id, "p", "fc-gray", ref detail))
+                                    if (OpenlabHtmlHelper.TryGetHtmlElement(tr, TryGetHEByTagEnum.id, "p", "fc-gray", ref detail))
                                     {
                                         // The summary joins the title, the second span and then
                                         // the first with '-'. Title 'X' with spans 'a' and 'b'

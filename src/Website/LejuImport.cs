@@ -49,10 +49,10 @@ namespace HouseClient.WebInfoImport.Website
                         {
                             continue;
                         }
-                        HtmlElement temp = null;
-                        if (OpenlabHtmlHelper.TryGetTopHtmlElement(div, "a", ref temp))
+                        HtmlElement link = null;
+                        if (OpenlabHtmlHelper.TryGetTopHtmlElement(div, "a", ref link))
                         {
-                            var href = temp.GetAttributeString("href", string.Empty);
+                            var href = link.GetAttributeString("href", string.Empty);
                             var simpleInfo = CrawlHelper.ClearHTML(div.Text);
                             if (!string.IsNullOrEmpty(simpleInfo) && !string.IsNullOrEmpty(href))
                             {

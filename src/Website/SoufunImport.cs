@@ -79,20 +79,20 @@ namespace HouseClient.WebInfoImport.Website
                     if (OpenlabHtmlHelper.TryGetHtmlElement(htmlDoc, TryGetHEByTagEnum.id, "table", "maintb", ref maintb))
                     {
                         var trList = maintb.GetElementsByTagName("tr");
-                        foreach (var index in trList)
+                        foreach (var tr in trList)
                         {
-                            HtmlElement temp = null;
-                            if (OpenlabHtmlHelper.TryGetHtmlElement(index, TryGetHEByTagEnum.id, "td", "lineheight1", ref temp))
+                            HtmlElement td = null;
+                            if (OpenlabHtmlHelper.TryGetHtmlElement(tr, TryGetHEByTagEnum.id, "td", "lineheight1", ref td))
                             {
-                                HtmlElement temp2 = null;
-                                if (OpenlabHtmlHelper.TryGetHtmlElement(temp, TryGetHEByTagEnum.id, "a", "blue", ref temp2))
+                                HtmlElement link = null;
+                                if (OpenlabHtmlHelper.TryGetHtmlElement(td, TryGetHEByTagEnum.id, "a", "blue", ref link))
                                 {
                                     string simpleInfo = string.Empty;
-                                    string href = temp2.GetAttributeString("href", string.Empty);
+                                    string href = link.GetAttributeString("href", string.Empty);
                                     // Joins the cell's non-blank lines, each trimmed, with single
                                     // spaces: lines 'A', '  ', 'B' give 'A B '. The text is then
                                     // cut at '(' to form the summary.
-                                    var strArr = temp.Text.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                                    var strArr = td.Text.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                                     foreach (var item in strArr)
                                     {
                                         if (!string.IsNullOrEmpty(item.Trim()))

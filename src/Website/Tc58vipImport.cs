@@ -45,24 +45,24 @@ namespace HouseClient.WebInfoImport.Website
                     var strPage = PostHelper.DownloadString(url);
                     htmlDoc = HtmlDocument.Create(strPage);
                     var uls = htmlDoc.GetElementsByTagName("ul");
-                    foreach (var index in uls)
+                    foreach (var ul in uls)
                     {
                         // Each listing is a ul with class infor_tab; all other lists are skipped.
-                        if (!CrawlHelper.EqualsString(index.CssClass, "infor_tab"))
+                        if (!CrawlHelper.EqualsString(ul.CssClass, "infor_tab"))
                         {
                             continue;
                         }
-                        var lis = index.GetElementsByTagName("li");
+                        var lis = ul.GetElementsByTagName("li");
                         // The second li holds the title link and the description, so lists with
                         // fewer than two items are ignored.
                         if (lis.Count > 1)
                         {
                             var liDet = lis[1];
-                            HtmlElement temp = null;
-                            if (OpenlabHtmlHelper.TryGetTopHtmlElement(liDet, "a", ref temp))
+                            HtmlElement link = null;
+                            if (OpenlabHtmlHelper.TryGetTopHtmlElement(liDet, "a", ref link))
                             {
-                                var href = temp.GetAttributeString("href", string.Empty);
-                                var name = temp.Text;
+                                var href = link.GetAttributeString("href", string.Empty);
+                                var name = link.Text;
                                 // The summary is the whole text of the li with HTML cleared, so it
                                 // includes the title.
                                 var simpleInfo = CrawlHelper.ClearHTML(liDet.Text);
