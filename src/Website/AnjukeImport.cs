@@ -59,9 +59,7 @@ namespace HouseClient.WebInfoImport.Website
 
                         // The preview address sits in an inline open('...') call; a block without
                         // one leaves url empty and is skipped.
-                        if (!CrawlHelper.TrySubString(div.HTML, "open('", "'", ref url))
-                        {
-                        }
+                        CrawlHelper.TrySubString(div.HTML, "open('", "'", ref url);
                         if(!string.IsNullOrEmpty(url))
                         {
                             // Redirects are off for this request so that the Response read by
@@ -89,12 +87,6 @@ namespace HouseClient.WebInfoImport.Website
                                 if(OpenlabHtmlHelper.TryGetTopHtmlElement(det_inf_link, "a", ref house))
                                 {
                                     var href = house.GetAttributeString("href", string.Empty);
-                                    HtmlElement em = null;
-                                    string name = null;
-                                    if (OpenlabHtmlHelper.TryGetTopHtmlElement(house, "em", ref em))
-                                    {
-                                        name = em.Text;
-                                    }
                                     var simpleInfo = string.Empty;
                                     // The summary is the anchor HTML from the first '>' up to the
                                     // 剩余时间 label. Paragraph ends become commas before tags are
@@ -122,7 +114,7 @@ namespace HouseClient.WebInfoImport.Website
                     catch (Exception ex)
                     {
                         // A listing that fails is logged and the scan moves on to the next block.
-                        RemindLogManager.Error(string.Format("AnjukeImport NextPageOfRent error"), ex);
+                        RemindLogManager.Error("AnjukeImport NextPageOfRent error", ex);
                         PostHelper.BrowseModel.Redirect = true;
                     }
                 }
@@ -177,7 +169,6 @@ namespace HouseClient.WebInfoImport.Website
                             if (OpenlabHtmlHelper.TryGetHtmlElement(detHtmlDoc, TryGetHEByTagEnum.id, "a", "prop", ref prop))
                             {                            
                                 var href = prop.GetAttributeString("href", string.Empty);
-                                var name = prop.Text;
                                 var simpleInfo = string.Empty;
                                 HtmlElement info = null;
                                 if (OpenlabHtmlHelper.TryGetHtmlElement(detHtmlDoc, TryGetHEByTagEnum.id, "div", "info", ref info))
@@ -203,7 +194,7 @@ namespace HouseClient.WebInfoImport.Website
                     }
                     catch (Exception ex)
                     {
-                        RemindLogManager.Error(string.Format("AnjukeImport NextPageOfSell error"), ex);
+                        RemindLogManager.Error("AnjukeImport NextPageOfSell error", ex);
                         PostHelper.BrowseModel.Redirect = true;
                     }
                 }

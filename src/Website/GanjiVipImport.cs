@@ -110,7 +110,7 @@ namespace HouseClient.WebInfoImport.Website
                 catch (Exception ex)
                 {
                     // A page that fails is logged and ends this list, as its next link is unknown.
-                    RemindLogManager.Error(string.Format("GanjiVipImport NextPage error"), ex);
+                    RemindLogManager.Error("GanjiVipImport NextPage error", ex);
                     break;
                 }
                 SimpleThread.SleepBySeconds(3);

@@ -71,7 +71,7 @@ namespace HouseClient.WebInfoImport.Website
                 }
                 catch (Exception ex)
                 {
-                    RemindLogManager.Error(string.Format("LejuImport NextPage error"), ex);
+                    RemindLogManager.Error("LejuImport NextPage error", ex);
                     break;
                 }
                 SimpleThread.SleepBySeconds(3);

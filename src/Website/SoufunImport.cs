@@ -124,7 +124,7 @@ namespace HouseClient.WebInfoImport.Website
                 catch (Exception ex)
                 {
                     // A page that fails is logged and ends this list, as its next link is unknown.
-                    RemindLogManager.Error(string.Format("SoufunImport NextPage error"), ex);
+                    RemindLogManager.Error("SoufunImport NextPage error", ex);
                     break;
                 }
                 // Waits three seconds between page requests.

@@ -62,7 +62,6 @@ namespace HouseClient.WebInfoImport.Website
                             if (OpenlabHtmlHelper.TryGetTopHtmlElement(liDet, "a", ref link))
                             {
                                 var href = link.GetAttributeString("href", string.Empty);
-                                var name = link.Text;
                                 // The summary is the whole text of the li with HTML cleared, so it
                                 // includes the title.
                                 var simpleInfo = CrawlHelper.ClearHTML(liDet.Text);
@@ -84,7 +83,7 @@ namespace HouseClient.WebInfoImport.Website
                 }
                 catch (Exception ex)
                 {
-                    RemindLogManager.Error(string.Format("Tc58vipImport NextPage error"), ex);
+                    RemindLogManager.Error("Tc58vipImport NextPage error", ex);
                     break;
                 }
                 // Three-second pause between pages.
