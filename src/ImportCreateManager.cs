@@ -17,7 +17,7 @@ namespace HouseClient.WebInfoImport
         /// <returns></returns>
         public static WebInfoImportBase Create(string key)
         {
-            WebInfoImportBase tableInfo = null;
+            WebInfoImportBase import = null;
 
             // Keys must match exactly; 'sinaleju' maps to LejuImport and '58vip' to Tc58vipImport.
             // Any other key, including a null one, leaves the result null, so callers must check
@@ -25,24 +25,24 @@ namespace HouseClient.WebInfoImport
             switch (key)
             {
                 case "soufun":
-                    tableInfo = new SoufunImport(key);
+                    import = new SoufunImport(key);
                     break;
                 case "anjuke":
-                    tableInfo = new AnjukeImport(key);
+                    import = new AnjukeImport(key);
                     break;
                 case "sinaleju":
-                    tableInfo = new LejuImport(key);
+                    import = new LejuImport(key);
                     break;
                 case "58vip":
-                    tableInfo = new Tc58vipImport(key);
+                    import = new Tc58vipImport(key);
                     break;
                 case "ganjivip":
-                    tableInfo = new GanjiVipImport(key);
+                    import = new GanjiVipImport(key);
                     break;
                 default:
                     break;
             }
-            return tableInfo;
+            return import;
         }
     }
 }
